@@ -74,6 +74,9 @@ public class DatabaseTests
         Assert.Equal( ( 7L, 3L, 4, "héllo" ), ( read.ID, read.UserID, read.Star, read.Message ) );
         Assert.Equal( feedback.Date.AddTicks( -( feedback.Date.Ticks % TimeSpan.TicksPerSecond ) ), read.Date );
         Assert.StartsWith( "{\"ID\":7, \"UserID\":\"3\", \"Star\":\"4\", \"Message\":\"héllo\"", read.ToString() );
+
+        string longMessage = new string( 'é', 200 );
+        Assert.Equal( longMessage.Substring( 0, 126 ), FeedbackData.Deserialize( new FeedbackData().Init( 8, 3, 4, longMessage ).Serialize() ).Message );
     }
 
     [Fact]
@@ -81,7 +84,7 @@ public class DatabaseTests
     {
         UsersDatabase users = Wake<UsersDatabase>();
         FeedbacksDatabase feedbacks = Wake<FeedbacksDatabase>();
-        foreach( string name in new[] { "Ann", "Bob", "Cy" } )
+        foreach( string name in new[] { "Ann", "Bob", "Cy", new string( '名', 20 ) } )
             UsersDatabase.AddUser( new UserData().Init( UsersDatabase.GenerateID, name ) );
         foreach( long userID in new[] { 3L, 1L, 42L } )
             FeedbacksDatabase.AddFeedback( new FeedbackData().Init( FeedbacksDatabase.GenerateID, userID, 5, "hi" ) );
@@ -91,6 +94,7 @@ public class DatabaseTests
         Assert.Equal( ( 3L, "Cy" ), ( FeedbacksDatabase.GetFeedback( 0 ).User.ID, FeedbacksDatabase.GetFeedback( 0 ).User.Name ) );
         Assert.Equal( ( 1L, "Ann" ), ( FeedbacksDatabase.GetFeedback( 1 ).User.ID, FeedbacksDatabase.GetFeedback( 1 ).User.Name ) );
         Assert.Null( FeedbacksDatabase.GetFeedback( 2 ).User );
+        Assert.Equal( new string( '名', 17 ), UsersDatabase.FindUser( 4 ).Name );
         users.SendMessage( "OnDestroy" );
         feedbacks.SendMessage( "OnDestroy" );
     }

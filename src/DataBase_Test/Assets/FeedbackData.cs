@@ -46,6 +46,10 @@ public class FeedbackData
         buffer.AddRange( BitConverter.GetBytes( UserID ) );
         buffer.AddRange( BitConverter.GetBytes( Star ) );
         byte[] bytes = Encoding.UTF8.GetBytes( Message );
+        int length = Math.Min( bytes.Length, Rest );
+        while( length < bytes.Length && ( bytes[ length ] & 0xC0 ) == 0x80 )
+            length--;
+        Array.Resize( ref bytes, length );
         buffer.AddRange( BitConverter.GetBytes( bytes.Length ) );
         buffer.AddRange( bytes );
         buffer.AddRange( new byte[ Rest - bytes.Length ] );

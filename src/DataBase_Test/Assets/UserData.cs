@@ -34,6 +34,10 @@ public class UserData
         List<byte> buffer = new List<byte>( DataSize );
         buffer.AddRange( BitConverter.GetBytes( ID ) );
         byte[] bytes = Encoding.UTF8.GetBytes( Name );
+        int length = Math.Min( bytes.Length, Rest );
+        while( length < bytes.Length && ( bytes[ length ] & 0xC0 ) == 0x80 )
+            length--;
+        Array.Resize( ref bytes, length );
         buffer.AddRange( BitConverter.GetBytes( bytes.Length ) );
         buffer.AddRange( bytes );
         buffer.AddRange( new byte[ Rest - bytes.Length ] );
