@@ -67,8 +67,7 @@ public class FeedbacksDatabase : MonoBehaviour
 
     public static long GetFeedbackIndex( long id )
     {
-        long count = Count;
-        long i = 0, j = count - 1;
+        long i = 0, j = Count - 1;
 
         while( i <= j )
         {

@@ -30,8 +30,7 @@ public class UsersDatabase : MonoBehaviour
 
     public static UserData FindUser( long id )
     {
-        long count = Count;
-        long i = 0, j = count - 1;
+        long i = 0, j = Count - 1;
 
         while( i <= j )
         {
